@@ -80,9 +80,10 @@ namespace barracudalib.utils
         /// <returns>The installation time</returns>
         public DateTime GetInstallationTime()
         {
-            // Opened read-only. If the key itself is missing, rk is null and the GetValue call
-            // below throws.
+            // Opened read-only. A missing key, like a missing value, means no installation time
+            // has been recorded.
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(key);
+            if (rk == null) return DateTime.MinValue;
             DateTime installTime = DateTime.MinValue;
             try
             {
