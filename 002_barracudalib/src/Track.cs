@@ -220,18 +220,18 @@ namespace barracudalib{
 			if(!(obj is Track)){
 				return false;
 			}
-			return base.Equals(obj)&&id==((Track)obj).Id;
+			return id==((Track)obj).Id;
 		}
 
 		public bool Equals(Track track){
-			return base.Equals(track)&&id==track.Id;
+			return (object)track!=null&&id==track.Id;
 		}
 
 		/// <summary>
-		/// returns the logical hash code for this class, which is the track's id xor'd with the base hash code
+		/// returns the logical hash code for this class, which is the track's id, so equal tracks hash alike
 		/// </summary>
 		public override int GetHashCode(){
-			return base.GetHashCode()^id;
+			return id;
 		}
 	}
 }
