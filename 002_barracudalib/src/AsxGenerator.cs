@@ -8,7 +8,7 @@ namespace barracudalib
     /// <summary>
     /// Generates ASX playlist file from given playlist
     /// </summary>
-    class AsxGenerator
+    public class AsxGenerator
     {
         private Playlist playlist;
         private String path;

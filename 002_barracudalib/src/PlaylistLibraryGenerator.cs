@@ -10,7 +10,7 @@ namespace barracudalib
     /// <summary>
     /// Class to generate the playlist library file for library mode.
     /// </summary>
-    class PlaylistLibraryGenerator
+    public class PlaylistLibraryGenerator
     {
         private IList<Playlist> playlists;
         private String storagePath;
