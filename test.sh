@@ -17,7 +17,7 @@ fi
 grep -q ' ptbtime1.ptb.de$' /etc/hosts || echo '127.0.0.1 ptbtime1.ptb.de' >> /etc/hosts
 
 ntp=/tmp/barracuda-chrony
-if ! { [ -f $ntp/chronyd.pid ] && kill -0 "$(cat $ntp/chronyd.pid)" 2>/dev/null; }; then
+if ! pgrep -f "chronyd -x -f $ntp/chrony.conf" >/dev/null; then
   mkdir -p $ntp
   printf '%s\n' 'local stratum 8' 'allow 127.0.0.1' 'bindaddress 127.0.0.1' 'cmdport 0' \
     "pidfile $ntp/chronyd.pid" "driftfile $ntp/drift" > $ntp/chrony.conf
