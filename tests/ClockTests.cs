@@ -32,7 +32,7 @@ namespace barracuda.Tests
         [Theory]
         [InlineData(0x1B)]  // a client's request (mode 3), not a server's answer
         [InlineData(0xE4)]  // a server's answer whose leap indicator is Alarm
-        public void NtpClientRefusesAnAnswerThatIsNotASynchronisedServers(int firstByte)
+        public async Task NtpClientRefusesAnAnswerThatIsNotASynchronisedServers(int firstByte)
         {
             using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.3"), 123)))
             {
@@ -45,7 +45,7 @@ namespace barracuda.Tests
                     server.Send(packet, packet.Length, client);
                 });
                 Assert.Throws<ApplicationException>(() => new NTPClient("127.0.0.3").Connect(false));
-                answer.Wait();
+                await answer;
             }
         }
 
