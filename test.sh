@@ -19,6 +19,7 @@ grep -q ' ptbtime1.ptb.de$' /etc/hosts || echo '127.0.0.1 ptbtime1.ptb.de' >> /e
 ntp=/tmp/barracuda-chrony
 if ! pgrep -f "chronyd -x -f $ntp/chrony.conf" >/dev/null; then
   mkdir -p $ntp
+  rm -f $ntp/chronyd.pid
   printf '%s\n' 'local stratum 8' 'allow 127.0.0.1' 'bindaddress 127.0.0.1' 'cmdport 0' \
     "pidfile $ntp/chronyd.pid" "driftfile $ntp/drift" > $ntp/chrony.conf
   chronyd -x -f $ntp/chrony.conf
