@@ -128,5 +128,26 @@ namespace barracuda.Tests
             asx.Load(Path.Combine(music, "Library.asx"));
             Assert.Equal(3, asx.SelectNodes("/Asx/Entry").Count);
         }
+
+        [Fact]
+        public void SyncStopsBeforeConnectingWhenNoPhoneIsAttached()
+        {
+            Environment.SetEnvironmentVariable("RAPI_DEVICE_ROOT", Path.Combine(phone, "missing"));
+            RAPIWrapper.DisposeWrapper();
+
+            Assert.Equal(1, sync.Program.Main(new[] { LibraryTests.SampleLibrary, @"\Storage Card\Music" }));
+        }
+
+        [Fact]
+        public void SyncReportsAPlaylistWithAnIncompleteTrackAndWritesTheRest()
+        {
+            string streams = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Streams.xml");
+            Assert.Equal(3, sync.Program.Main(new[] { streams, @"\Storage Card\Music" }));
+
+            string music = Path.Combine(phone, "Storage Card", "Music");
+            Assert.True(File.Exists(Path.Combine(music, "musicfoneMusicLibrary.xml")));
+            Assert.True(File.Exists(Path.Combine(music, "Library.asx")));
+            Assert.False(File.Exists(Path.Combine(music, "Streams.asx")));
+        }
     }
 }

@@ -44,18 +44,32 @@ namespace sync
                 Console.Error.WriteLine("The desktop connection to the phone is not installed.");
                 return 1;
             }
+            if (!rapi.DevicePresent)
+            {
+                Console.Error.WriteLine("The phone is not attached.");
+                return 1;
+            }
             rapi.Connect();
             rapi.CreateDeviceDirectory(musicPath);
             int lastSeparator = musicPath.LastIndexOf('\\');
             PlaylistLibraryGenerator library = new PlaylistLibraryGenerator(playlists,
                 musicPath.Substring(0, Math.Max(lastSeparator, 0)), musicPath.Substring(lastSeparator + 1));
             CopyToDevice(rapi, library.BuildLibrary(), musicPath + "\\" + Defaults.MUSICFONE_LIBRARY);
+            int result = 0;
             foreach (Playlist playlist in playlists)
             {
-                CopyToDevice(rapi, new AsxGenerator(playlist, musicPath).ToString(), musicPath + "\\" + playlist.Name + ".asx");
+                try
+                {
+                    CopyToDevice(rapi, new AsxGenerator(playlist, musicPath).ToString(), musicPath + "\\" + playlist.Name + ".asx");
+                }
+                catch (MissingTrackInformationException e)
+                {
+                    Console.Error.WriteLine(playlist.Name + ": " + e.Message);
+                    result = 3;
+                }
             }
             rapi.Disconnect();
-            return 0;
+            return result;
         }
 
         private static void CopyToDevice(RAPIWrapper rapi, string content, string devicePath)
