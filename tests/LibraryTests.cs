@@ -129,10 +129,11 @@ namespace barracuda.Tests
         public void AsxGeneratorListsEachTrackWithItsDestination()
         {
             Playlist favourites = FilledPlaylists().Single(p => p.Name == "Favourites");
+            favourites.Name = "Rock & Roll <Live>";
             XmlDocument asx = new XmlDocument();
             asx.LoadXml(new AsxGenerator(favourites, @"\Storage Card\Music").ToString());
 
-            Assert.Equal("Favourites", asx.SelectSingleNode("/Asx/Title").InnerText);
+            Assert.Equal("Rock & Roll <Live>", asx.SelectSingleNode("/Asx/Title").InnerText);
             XmlNodeList entries = asx.SelectNodes("/Asx/Entry");
             Assert.Equal(3, entries.Count);
             Assert.Contains(entries.Cast<XmlNode>(), e => e["Title"].InnerText == "The Band - 3 - Intro"

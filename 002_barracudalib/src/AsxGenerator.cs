@@ -53,9 +53,8 @@ namespace barracudalib
             }
             writer.WriteEndElement();
             
-            // The whole document is HTML-decoded after writing, so escaped entities such as &amp;
-            // in titles or paths come back as raw characters.
-            String s = HttpUtility.HtmlDecode(sw.ToString());
+            // The writer's escaping stays, so titles or paths with &, < or > keep the XML well-formed.
+            String s = sw.ToString();
             return s;
         }
     }
