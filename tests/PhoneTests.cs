@@ -32,9 +32,12 @@ namespace barracuda.Tests
         public void ConnectAndDisconnectRunEachRegisteredHandlerOnce()
         {
             RAPIWrapper rapi = RAPIWrapper.GetInstance();
-            int connected = 0, disconnected = 0, deregistered = 0;
+            int connected = 0, disconnected = 0, deregistered = 0, once = 0;
             RAPIConnectedHandler onConnected = () => connected++;
             RAPIConnectedHandler onDeregistered = () => deregistered++;
+            RAPIConnectedHandler onceOnly = null;
+            onceOnly = () => { once++; rapi.DeregisterConnectedEventHandler(onceOnly); };
+            rapi.RegisterConnectedHandler(onceOnly);
             rapi.RegisterConnectedHandler(onConnected);
             rapi.RegisterConnectedHandler(onConnected);
             rapi.RegisterConnectedHandler(onDeregistered);
@@ -46,6 +49,7 @@ namespace barracuda.Tests
             Assert.True(rapi.Connected);
             Assert.Equal(1, connected);
             Assert.Equal(0, deregistered);
+            Assert.Equal(1, once);
 
             rapi.Disconnect();
             Assert.False(rapi.Connected);

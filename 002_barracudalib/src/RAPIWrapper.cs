@@ -70,9 +70,14 @@ namespace barracudalib
 
         private void rapi_RAPIConnected()
         {
-            // Runs on the thread that raises the event and takes no lock, while connected handlers
-            // are added and removed without a lock.
-            foreach (RAPIConnectedHandler handler in connectedHandlerSet)
+            // Runs on the thread that raises the event over a copy taken under the lock, so a
+            // handler may add or remove handlers while the others still run.
+            List<RAPIConnectedHandler> handlers;
+            lock (syncMonitorObject)
+            {
+                handlers = new List<RAPIConnectedHandler>(connectedHandlerSet);
+            }
+            foreach (RAPIConnectedHandler handler in handlers)
             {
                 handler();
             }
@@ -80,7 +85,12 @@ namespace barracudalib
 
         private void rapi_RAPIDisconnected()
         {
-            foreach (RAPIConnectedHandler handler in disconnectedHandlerSet)
+            List<RAPIConnectedHandler> handlers;
+            lock (syncMonitorObject)
+            {
+                handlers = new List<RAPIConnectedHandler>(disconnectedHandlerSet);
+            }
+            foreach (RAPIConnectedHandler handler in handlers)
             {
                 handler();
             }
@@ -319,7 +329,8 @@ namespace barracudalib
             lock (syncMonitorObject)
             {
                 // Any member used after this on the same object dereferences a null rapi.
-                this.rapi.Dispose();
+                if (this.rapi != null)
+                    this.rapi.Dispose();
                 this.rapi = null;
                 instance = null;
             }
@@ -334,11 +345,11 @@ namespace barracudalib
         /// </summary>
         public static void DisposeWrapper()
         {
-            // Checked outside the lock; Dispose takes the same lock again, which the same thread
+            // Checked inside the lock; Dispose takes the same lock again, which the same thread
             // can re-enter.
-            if (instance != null)
+            lock (syncMonitorObject)
             {
-                lock (syncMonitorObject)
+                if (instance != null)
                 {
                     instance.Dispose();
                 }
@@ -505,20 +516,26 @@ namespace barracudalib
         }
 
         /// <summary>
-        /// Unlike the disconnected handler methods, this pair does not take the lock.
+        /// Like the disconnected handler methods, this pair takes the shared lock.
         /// </summary>
         public void RegisterConnectedHandler(RAPIConnectedHandler handler)
         {
-            log.Debug("Adding RAPIConnectedHandler {0}", handler.ToString());
-            this.connectedHandlerSet.Add(handler);
-            log.Debug("RAPIConnectedHandler added", handler.ToString());
+            lock (syncMonitorObject)
+            {
+                log.Debug("Adding RAPIConnectedHandler {0}", handler.ToString());
+                this.connectedHandlerSet.Add(handler);
+                log.Debug("RAPIConnectedHandler added", handler.ToString());
+            }
         }
 
         public void DeregisterConnectedEventHandler(RAPIConnectedHandler handler)
         {
-            log.Trace("Removing RAPIConnectedHandler {0}", handler.ToString());
-            this.connectedHandlerSet.Remove(handler);
-            log.Trace("RAPIConnectedHandler removed", handler.ToString());
+            lock (syncMonitorObject)
+            {
+                log.Trace("Removing RAPIConnectedHandler {0}", handler.ToString());
+                this.connectedHandlerSet.Remove(handler);
+                log.Trace("RAPIConnectedHandler removed", handler.ToString());
+            }
         }
 
         /// <summary>
