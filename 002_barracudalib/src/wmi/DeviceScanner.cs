@@ -114,8 +114,8 @@ namespace barracudalib.wmi
 						//First test the description from device manager.
 						foreach (string deviceDescription in DEVICE_DESCRIPTIONS)
 						{
-							// Throws NullReferenceException if a PnP entity has no Description.
-							if (device["Description"].ToString() == deviceDescription)
+							// A PnP entity without a Description matches none.
+							if (Convert.ToString(device["Description"]) == deviceDescription)
 							{
 								scanResult.DeviceName = deviceDescription;
 								scanResult.PnpDeviceID = device["PNPDeviceID"].ToString();
