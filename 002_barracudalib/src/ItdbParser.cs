@@ -44,11 +44,13 @@ namespace barracudalib
 			// network.
 			settings.XmlResolver = null;
 			settings.ValidationFlags = XmlSchemaValidationFlags.None;
-			// The StreamReader is never closed, so the file handle stays open until finalization.
+			// Closing the reader after each load closes the StreamReader and frees the file.
+			settings.CloseInput = true;
 			xmlReader = XmlReader.Create(new StreamReader(itdbPath), settings);
 
 			doc = new XmlDocument();
 			doc.Load(xmlReader);
+			xmlReader.Close();
 		}
 		
 		private void OnValidationError(object sender, ValidationEventArgs e)
@@ -104,6 +106,7 @@ namespace barracudalib
 	
 				doc = new XmlDocument();
 				doc.Load(xmlReader);
+				xmlReader.Close();
 
 				XmlNodeList nodeList = doc.SelectNodes("/plist/dict//*");
 				foreach (XmlNode node in nodeList)
@@ -141,6 +144,7 @@ namespace barracudalib
 	
 				doc = new XmlDocument();
 				doc.Load(xmlReader);
+				xmlReader.Close();
 				
 				XmlNodeList nodeList = doc.SelectNodes("/plist/dict//*");
 				int i = 0;
@@ -270,15 +274,14 @@ namespace barracudalib
 										break;
 									case "Location" :
 										track.Location = item.NextSibling.InnerText;
-										// LastIndexOf returns -1 for a location without '.',
-										// making Substring throw ArgumentOutOfRangeException,
-										// which the catch below does not handle.
-										string s = track.Location.Substring(track.Location.LastIndexOf("."));
 										try {
+											// A location without '.' makes Substring throw
+											// ArgumentOutOfRangeException, an ArgumentException.
+											string s = track.Location.Substring(track.Location.LastIndexOf("."));
 											track.Tracktype = TrackType.Parse(s);
 										} catch (ArgumentException ae) {
 											log.ErrorException(ae.Message, ae);
-											// Unknown extensions are logged and treated as MP3.
+											// Missing or unknown extensions are logged and treated as MP3.
 											track.Tracktype = new TrackType(TrackType.MediaType.MP3);
 										}
 										break;
