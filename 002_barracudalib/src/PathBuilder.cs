@@ -36,8 +36,7 @@ namespace barracudalib
             // Replaces the buffer created by this(); the extra 100 chars of capacity leave room
             // for appended segments.
             this.pathSb = new StringBuilder(path, path.Length + 100);
-            // The trailing-separator check uses the host separator, because this runs before the
-            // two-argument constructor assigns its own separator.
+            // The trailing-separator check uses the host separator set by this().
             if (!path.EndsWith(separator.ToString()))
             {
                 this.pathSb.Append(separator);
@@ -50,10 +49,9 @@ namespace barracudalib
         /// <param name="path">The initiale path</param>
         /// <param name="separator">The separator</param>
         public PathBuilder(String path, char separator)
-            : this(path)
+            : this(path, String.Empty, separator)
         {
-            // Set after the path is stored, so a separator already added to the path is the host
-            // one, not this one.
+            // The trailing separator added to the path is this one, not the host one.
             this.separator = separator;
         }
 
