@@ -19,7 +19,9 @@ namespace barracuda.Tests
             NTPClient client = new NTPClient("127.0.0.1");
             client.Connect(false);
 
-            Assert.InRange(client.ReferenceTimestamp, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            // The reference timestamp is when the server's clock was last set; chrony's local
+            // clock sets it every 64 seconds.
+            Assert.InRange(client.ReferenceTimestamp, DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1));
         }
 
         [Fact]

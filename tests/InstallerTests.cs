@@ -63,7 +63,8 @@ namespace barracuda.Tests
         {
             Install();
             DateTime first = new RegistryUtil().GetInstallationTime();
-            Assert.InRange(first, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            // The server's reference timestamp, up to 64 seconds old (see ClockTests).
+            Assert.InRange(first, DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1));
             Assert.Null(StoredProductKey());
 
             Install("PRODUCTKEY", "");
