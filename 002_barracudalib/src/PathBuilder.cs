@@ -51,8 +51,7 @@ namespace barracudalib
         public PathBuilder(String path, char separator)
             : this(path, String.Empty, separator)
         {
-            // The trailing separator added to the path is this one, not the host one.
-            this.separator = separator;
+            // The prefix constructor, with no prefix, sets this separator and ends the path with it.
         }
 
         /// <summary>
