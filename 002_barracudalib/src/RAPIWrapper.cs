@@ -330,7 +330,9 @@ namespace barracudalib
             {
                 // Any member used after this on the same object dereferences a null rapi.
                 if (this.rapi != null)
+                {
                     this.rapi.Dispose();
+                }
                 this.rapi = null;
                 instance = null;
             }
